@@ -54,7 +54,7 @@ public class QuadricsSample:Scene
 		cam.SetFovyFromOrthoHeight();
 
 		//	lights
-		light0 = new Light(LightName.Light0, LightType.Spot, 0,0,7, -0.3f,-0.3f,-1);
+		light0 = new Light(LightName.Light0, LightType.SpotLight, 0,0,7, -0.3f,-0.3f,-1);
 		
 		//	clear color
 		GL.ClearColor(clearColor[0], clearColor[1], clearColor[2], clearColor[3]);
@@ -180,7 +180,7 @@ public class QuadricsSample:Scene
 		
 		//	sphere ---------
 		float[] pos = this.spherePos;
-		GL.Color3(0,1,0);
+		GL.Color3(0f,1f,0f);
 		// Push and Pop keep each translation from carrying over to the next shape.
 		GL.PushMatrix();
 		GL.Translate(pos[0],pos[1],pos[2]);
@@ -190,7 +190,7 @@ public class QuadricsSample:Scene
 		//	cylinder ---------
 		pos = cylinderPos;
 		float[] rot = cylinderRot;
-		GL.Color3(0,0,1);
+		GL.Color3(0f,0f,1f);
 		GL.PushMatrix();
 		GL.Translate(pos[0],pos[1],pos[2]);
 		GL.Rotate(rot[0], rot[1], rot[2], rot[3]);
@@ -199,7 +199,7 @@ public class QuadricsSample:Scene
 
 		//	disc ---------
 		pos = this.discPos;
-		GL.Color3(1,0,0);
+		GL.Color3(1f,0f,0f);
 		GL.PushMatrix();
 		GL.Translate(pos[0],pos[1],pos[2]);
 		this.drawDisc.CallList();
@@ -207,7 +207,7 @@ public class QuadricsSample:Scene
 
 		//	partialdisc ---------
 		pos = this.partialDiscPos;
-		GL.Color3(1,1,0);
+		GL.Color3(1f,1f,0f);
 		GL.PushMatrix();
 		GL.Translate(pos[0],pos[1],pos[2]);
 		this.drawPartialDisc.CallList();

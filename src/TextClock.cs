@@ -41,7 +41,7 @@ public class TextClockScene:GLSharp.Scene
 		cam.SetFovyFromOrthoHeight();
 		
 		//	lights
-		light0 = new Light(LightName.Light0, LightType.Spot, 0,0,7, -0.3f,-0.3f,-1);
+		light0 = new Light(LightName.Light0, LightType.SpotLight, 0,0,7, -0.3f,-0.3f,-1);
 		
 		//	clock
 		this.textClock = new TextClock(this.RenderingControl.Font, 3, 1, new PolygonGlyphDictionary(this.Context.HDC, OutlineFontFormat.PolygonGLYPHMETRICS), new Material("Clock", Color.White, 1, 0.1f, 0.2f, 1, 0, 20));

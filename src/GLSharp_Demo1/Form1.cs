@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using OpenTK;
 using GLSharp;
+using GLSharp.Demo;
 
 namespace GLSharp_Demo1
 {
