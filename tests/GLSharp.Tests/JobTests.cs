@@ -113,10 +113,13 @@ namespace GLSharp.Tests
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 300;
+			int shown = 0;
 			timer.Tick += (s, e) =>
 			{
 				Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
-				if (dialog == null)
+				// Mono's dialog makes thumbnails of the folder's images on a thread that calls
+				// back into the UI; closing it before they are done deadlocks.
+				if (dialog == null || ++shown < 4)
 					return;
 				timer.Stop();
 				object owner = dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
