@@ -141,36 +141,6 @@ namespace GLSharp
 		}
 	}
 
-	sealed class BitmapGlyphChar : LabelChar
-	{
-		BitmapCharGlyph glyph;
-
-		public BitmapGlyphChar(BitmapCharGlyph glyph)
-		{
-			this.glyph = glyph;
-		}
-
-		internal override bool IsGlyph
-		{
-			get { return true; }
-		}
-
-		internal override float Width
-		{
-			get { return glyph.Advance; }
-		}
-
-		internal override float Height
-		{
-			get { return glyph.Height; }
-		}
-
-		internal override void Draw()
-		{
-			glyph.Draw();
-		}
-	}
-
 	/// <summary>
 	/// Raster text, drawn from the current raster position.
 	/// </summary>
@@ -184,7 +154,11 @@ namespace GLSharp
 
 		public void AddText(string text, BitmapGlyphFont font, BitmapGlyphDictionary dictionary)
 		{
-			Add(text, c => new BitmapGlyphChar(dictionary[font, c]));
+			Add(text, c =>
+			{
+				BitmapCharGlyph glyph = dictionary[font, c];
+				return new GlyphChar(glyph.Advance, glyph.Height, 0, glyph.Draw);
+			});
 		}
 
 		/// <summary>
@@ -196,11 +170,12 @@ namespace GLSharp
 			float x = 0, y = 0;
 			foreach (LabelChar e in CharList)
 			{
-				if (e.IsGlyph)
+				GlyphChar glyph = e as GlyphChar;
+				if (glyph != null)
 				{
-					GL.Bitmap(0, 0, 0, 0, e.x + offset.X - x, e.y + offset.Y - y, (byte[])null);
-					x = e.x + offset.X + e.Width;
-					y = e.y + offset.Y;
+					GL.Bitmap(0, 0, 0, 0, glyph.x + offset.X - x, glyph.y + offset.Y - y, (byte[])null);
+					x = glyph.x + offset.X + glyph.width;
+					y = glyph.y + offset.Y;
 				}
 				e.Draw();
 			}

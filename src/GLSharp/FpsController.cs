@@ -110,9 +110,9 @@ namespace GLSharp
 				{
 					control.Invoke((MethodInvoker)(() => Frame(token, start)));
 				}
-				catch (Exception)
+				catch (Exception e) when (control == null || e is ObjectDisposedException || e is InvalidOperationException)
 				{
-					// The control is gone (or was never there): the loop ends.
+					// The scene is on no control, or its control is gone: the loop ends.
 					if (run == token) run = null;
 					break;
 				}

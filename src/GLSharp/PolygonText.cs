@@ -111,38 +111,6 @@ namespace GLSharp
 		}
 	}
 
-	sealed class PolygonGlyphChar : LabelChar
-	{
-		PolygonCharGlyph glyph;
-		internal PolygonGlyphFont font;
-
-		public PolygonGlyphChar(PolygonCharGlyph glyph, PolygonGlyphFont font)
-		{
-			this.glyph = glyph;
-			this.font = font;
-		}
-
-		internal override bool IsGlyph
-		{
-			get { return true; }
-		}
-
-		internal override float Width
-		{
-			get { return font.format == OutlineFontFormat.Quad ? font.size : glyph.metrics.gmfCellIncX * font.size; }
-		}
-
-		internal override float Height
-		{
-			get { return font.size; }
-		}
-
-		internal override void Draw()
-		{
-			glyph.Draw(font.size, font.extrusion);
-		}
-	}
-
 	/// <summary>
 	/// Applies a material's terms to a face while a label draws.
 	/// </summary>
@@ -221,7 +189,12 @@ namespace GLSharp
 
 		public void AddText(string text, PolygonGlyphFont font, PolygonGlyphDictionary dictionary)
 		{
-			Add(text, c => new PolygonGlyphChar(dictionary[font, c], font));
+			Add(text, c =>
+			{
+				PolygonCharGlyph glyph = dictionary[font, c];
+				float advance = font.format == OutlineFontFormat.Quad ? font.size : glyph.metrics.gmfCellIncX * font.size;
+				return new GlyphChar(advance, font.size, font.extrusion, () => glyph.Draw(font.size, font.extrusion));
+			});
 		}
 
 		/// <summary>
@@ -243,7 +216,7 @@ namespace GLSharp
 		public AABB GetAABB()
 		{
 			PointF offset = OriginOffset;
-			float depth = CharList.OfType<PolygonGlyphChar>().Select(e => e.font.extrusion).DefaultIfEmpty(0).Max();
+			float depth = CharList.OfType<GlyphChar>().Select(e => e.depth).DefaultIfEmpty(0).Max();
 			return new AABB(new[]
 			{
 				new float[] { left + offset.X, bottom + offset.Y, -depth },

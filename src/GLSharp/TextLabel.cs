@@ -41,25 +41,31 @@ namespace GLSharp
 	/// </summary>
 	public abstract class LabelChar
 	{
-		// The bottom-left corner of the glyph's cell, set by LayOutText.
-		internal float x, y;
-
-		internal virtual bool IsGlyph
-		{
-			get { return false; }
-		}
-
-		internal virtual float Width
-		{
-			get { return 0; }
-		}
-
-		internal virtual float Height
-		{
-			get { return 0; }
-		}
-
 		internal abstract void Draw();
+	}
+
+	/// <summary>
+	/// A glyph of a label: its cell's size and depth, and how it draws.
+	/// </summary>
+	sealed class GlyphChar : LabelChar
+	{
+		internal float width, height, depth;
+		// The bottom-left corner of the cell, set by LayOutText.
+		internal float x, y;
+		Action draw;
+
+		public GlyphChar(float width, float height, float depth, Action draw)
+		{
+			this.width = width;
+			this.height = height;
+			this.depth = depth;
+			this.draw = draw;
+		}
+
+		internal override void Draw()
+		{
+			draw();
+		}
 	}
 
 	sealed class NewLineChar : LabelChar
@@ -108,42 +114,42 @@ namespace GLSharp
 		public void LayOutText()
 		{
 			bool columns = layout == TextLayout.ColFill;
-			List<List<LabelChar>> lines = new List<List<LabelChar>> { new List<LabelChar>() };
+			List<List<GlyphChar>> lines = new List<List<GlyphChar>> { new List<GlyphChar>() };
 			foreach (LabelChar e in CharList)
 			{
 				if (e is NewLineChar)
 				{
-					lines.Add(new List<LabelChar>());
+					lines.Add(new List<GlyphChar>());
 				}
-				else if (e.IsGlyph)
+				else if (e is GlyphChar)
 				{
-					lines[lines.Count - 1].Add(e);
+					lines[lines.Count - 1].Add((GlyphChar)e);
 				}
 			}
 			left = bottom = right = top = 0;
 			// Rows: the top of the row; columns: the right of the column.
 			float line = 0;
 			float pitch = 0;
-			foreach (List<LabelChar> entries in lines)
+			foreach (List<GlyphChar> entries in lines)
 			{
 				if (entries.Count > 0)
 				{
-					pitch = entries.Max(e => columns ? e.Width : e.Height);
+					pitch = entries.Max(e => columns ? e.width : e.height);
 				}
 				float along = 0;
-				foreach (LabelChar e in entries)
+				foreach (GlyphChar e in entries)
 				{
 					if (columns)
 					{
 						e.x = line - pitch;
-						e.y = along - e.Height;
-						along -= e.Height + charSpace;
+						e.y = along - e.height;
+						along -= e.height + charSpace;
 					}
 					else
 					{
 						e.x = along;
 						e.y = line - pitch;
-						along += e.Width + charSpace;
+						along += e.width + charSpace;
 					}
 				}
 				if (columns)
@@ -188,10 +194,11 @@ namespace GLSharp
 			PointF offset = OriginOffset;
 			foreach (LabelChar e in CharList)
 			{
-				if (e.IsGlyph)
+				GlyphChar glyph = e as GlyphChar;
+				if (glyph != null)
 				{
 					GL.PushMatrix();
-					GL.Translate(e.x + offset.X, e.y + offset.Y, 0);
+					GL.Translate(glyph.x + offset.X, glyph.y + offset.Y, 0);
 					e.Draw();
 					GL.PopMatrix();
 				}

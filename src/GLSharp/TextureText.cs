@@ -148,38 +148,6 @@ namespace GLSharp
 		}
 	}
 
-	sealed class TextureGlyphChar : LabelChar
-	{
-		TextureCharGlyph glyph;
-		TextureGlyphFont font;
-
-		public TextureGlyphChar(TextureCharGlyph glyph, TextureGlyphFont font)
-		{
-			this.glyph = glyph;
-			this.font = font;
-		}
-
-		internal override bool IsGlyph
-		{
-			get { return true; }
-		}
-
-		internal override float Width
-		{
-			get { return font.size * glyph.Aspect; }
-		}
-
-		internal override float Height
-		{
-			get { return font.size; }
-		}
-
-		internal override void Draw()
-		{
-			glyph.Draw(font.size);
-		}
-	}
-
 	/// <summary>
 	/// Applies a material's terms and its alpha test while a label draws.
 	/// </summary>
@@ -222,7 +190,11 @@ namespace GLSharp
 
 		public void AddText(string text, TextureGlyphFont font, TextureGlyphDictionary dictionary)
 		{
-			Add(text, c => new TextureGlyphChar(dictionary[font, c], font));
+			Add(text, c =>
+			{
+				TextureCharGlyph glyph = dictionary[font, c];
+				return new GlyphChar(font.size * glyph.Aspect, font.size, 0, () => glyph.Draw(font.size));
+			});
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace GLSharp.Tests
 
 		static float[][] Places(TextLabel label)
 		{
-			return label.CharList.Where(e => e.IsGlyph).Select(e => new[] { e.x, e.y }).ToArray();
+			return label.CharList.OfType<GlyphChar>().Select(e => new[] { e.x, e.y }).ToArray();
 		}
 
 		[Fact]
