@@ -156,14 +156,13 @@ namespace GLSharp
 				{
 					bottom = Math.Min(bottom, along + (entries.Count > 0 ? charSpace : 0));
 					left = line - pitch;
-					line -= pitch + lineSpace;
 				}
 				else
 				{
 					right = Math.Max(right, along - (entries.Count > 0 ? charSpace : 0));
 					bottom = line - pitch;
-					line -= pitch + lineSpace;
 				}
+				line -= pitch + lineSpace;
 			}
 		}
 
