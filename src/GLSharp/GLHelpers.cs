@@ -41,13 +41,11 @@ namespace GLSharp
 	/// </summary>
 	public class DisplayList : IDisposable
 	{
-		public string Name { get; private set; }
-
 		int id;
 
+		/// <param name="name">what the list holds, for the reader of the calling code</param>
 		public DisplayList(string name)
 		{
-			Name = name;
 		}
 
 		public void NewList(ListMode mode)
