@@ -106,6 +106,8 @@ public class AnimationSample : Scene
 		this.Context.MakeCurrent();
 
 		model.Dispose();
+		glyphDict.Dispose();
+		textFont.font.Dispose();
 	}
 
 	protected override void RenderScene()

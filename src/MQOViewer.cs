@@ -52,6 +52,7 @@ public class MQOViewer : Scene
 			cam.zFar = size * 100;
 			cam.SetFovyFromOrthoHeight(size * 1.5);
 		}
+		ofd.Dispose();
 
 		Context.MakeCurrent();
 

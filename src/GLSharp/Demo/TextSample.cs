@@ -505,7 +505,9 @@ namespace GLSharp.Demo
 					RenderingControl.ClientSize.Height,
 					true);
 				bitmap.Save(sfd.FileName, System.Drawing.Imaging.ImageFormat.Png);
+				bitmap.Dispose();
 			}
+			sfd.Dispose();
 		}
 	}
 }
