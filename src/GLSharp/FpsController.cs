@@ -64,7 +64,6 @@ namespace GLSharp
 
 		// The running loop's token; a loop whose token is no longer this one ends.
 		object run;
-		Stopwatch watch;
 		double lastFrameTime;
 
 		public bool AnimationLoopRunning
@@ -79,7 +78,7 @@ namespace GLSharp
 				return;
 			}
 			object token = run = new object();
-			watch = Stopwatch.StartNew();
+			Stopwatch watch = Stopwatch.StartNew();
 			lastFrameTime = 0;
 			Thread thread = new Thread(() => Loop(token, watch));
 			thread.IsBackground = true;

@@ -42,6 +42,14 @@ namespace GLSharp
 				.Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
 		}
 
+		/// <summary>
+		/// A line's name(value) pairs.
+		/// </summary>
+		static Dictionary<string, string> Params(string line)
+		{
+			return Param.Matches(line).Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+		}
+
 		void LoadMQO(string path, float scale)
 		{
 			string[] lines = File.ReadAllLines(path, Encoding.GetEncoding("shift_jis"));
@@ -112,8 +120,7 @@ namespace GLSharp
 		static Material ReadMaterial(string line, string folder)
 		{
 			string name = Regex.Match(line, "\"([^\"]*)\"").Groups[1].Value;
-			Dictionary<string, string> p = Param.Matches(line).Cast<Match>()
-				.ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+			Dictionary<string, string> p = Params(line);
 			Func<string, float, float> value = (key, otherwise) =>
 				p.ContainsKey(key) ? Floats(p[key])[0] : otherwise;
 			float[] col = p.ContainsKey("col") ? Floats(p["col"]) : new float[] { 1, 1, 1, 1 };
@@ -132,8 +139,7 @@ namespace GLSharp
 		/// </summary>
 		static void ReadFace(string line, Mesh mesh)
 		{
-			Dictionary<string, string> p = Param.Matches(line).Cast<Match>()
-				.ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+			Dictionary<string, string> p = Params(line);
 			int[] index = Floats(p["V"]).Select(f => (int)f).ToArray();
 			if (index.Length < 3 || index.Length > 4)
 			{

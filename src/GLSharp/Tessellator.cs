@@ -263,10 +263,8 @@ namespace GLSharp
 		{
 			using (Graphics g = Graphics.FromHdc(hdc))
 			using (Font em = new Font(font.FontFamily, EmUnits, font.Style, GraphicsUnit.Pixel))
-			using (StringFormat format = (StringFormat)StringFormat.GenericTypographic.Clone())
 			{
-				format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
-				return g.MeasureString(c.ToString(), em, PointF.Empty, format).Width / EmUnits;
+				return g.MeasureString(c.ToString(), em, PointF.Empty, GlyphImage.Format).Width / EmUnits;
 			}
 		}
 	}

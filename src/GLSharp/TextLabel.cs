@@ -218,7 +218,8 @@ namespace GLSharp
 		public float advance;
 		public byte[] coverage;
 
-		static readonly StringFormat Format = MeasuringFormat();
+		// Typographic, and counting trailing spaces, so a space measures its own advance.
+		public static readonly StringFormat Format = MeasuringFormat();
 
 		static StringFormat MeasuringFormat()
 		{
