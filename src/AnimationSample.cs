@@ -224,14 +224,14 @@ public class AnimationSample : Scene
     {
         base.OnKeyDown(e);
         if (e.KeyCode == Keys.Space)
-            SwicthCameraRotationAnimateioin();
+            SwitchRotationAnimation();
     }
 
     /// <summary>
     /// Stopping the loop also steps the accuracy Precise, Default, Sloppy, Debug and back to
     /// Precise, so each restart runs at the next setting.
     /// </summary>
-    public void SwicthCameraRotationAnimateioin()
+    public void SwitchRotationAnimation()
     {
 
         if (fpsController.AnimationLoopRunning)

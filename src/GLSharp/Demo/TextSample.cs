@@ -408,10 +408,10 @@ namespace GLSharp.Demo
 					{
 						// Panning is scaled by the distance to the centre so the scene follows the
 						// cursor at about the same rate whatever the zoom.
-						float diss = this.cam.GetDistanceFromCenter();
+						float dist = this.cam.GetDistanceFromCenter();
 						this.cam.TranslateOnViewWithCenter(
-							diss * 0.002f * dx,
-							diss * 0.002f * dy,
+							dist * 0.002f * dx,
+							dist * 0.002f * dy,
 							(0.0f));
 						this.RenderingControl.Invalidate();
 					}
@@ -454,11 +454,11 @@ namespace GLSharp.Demo
 				// at twice the speed of a left-button pan.
 				case System.Windows.Forms.MouseButtons.Left | System.Windows.Forms.MouseButtons.Right:
 					{
-						float diss = this.cam.GetDistanceFromCenter();
+						float dist = this.cam.GetDistanceFromCenter();
 						this.cam.TranslateOnViewWithCenter(
-							diss * 0.004f * dx,
+							dist * 0.004f * dx,
 							(0.0f),
-							diss * 0.004f * dy);
+							dist * 0.004f * dy);
 						this.RenderingControl.Invalidate();
 					}
 					break;
