@@ -278,22 +278,22 @@ public class AnimationSample : Scene
 					float d = cam.GetDistanceFromCenter();
 					// Pan step scales with distance from the centre so a drag moves the view by a
 					// similar on-screen amount at any zoom; at distance 5, 10 pixels pans 0.1.
-					cam.TranslateOnViewWithCenter(d * 0.002f * (float)dx, d * 0.002f * (float)dy, 0);
+					cam.TranslateOnViewWithCenter(d * 0.002f * dx, d * 0.002f * dy, 0);
 				}
 				this.RenderingControl.Invalidate();
 				break;
 
 			case MouseButtons.Right://回転
 				if (dx != 0)
-					cam.RotateH((float)dx);
+					cam.RotateH(dx);
 				if (dy != 0)
-					cam.RotateV((float)dy);
+					cam.RotateV(dy);
 
 				this.RenderingControl.Invalidate();
 				break;
 
 			case MouseButtons.Middle://ズーム
-				cam.Zoom(1 + (float)dy * 0.005f);
+				cam.Zoom(1 + dy * 0.005f);
 
 				this.RenderingControl.Invalidate();
 				break;
@@ -317,7 +317,7 @@ public class AnimationSample : Scene
 		base.OnMouseWheel(e);
 
 		// One wheel notch reports a delta of 120, so each notch zooms by a factor of 1.1 or 0.9.
-		cam.Zoom(1 + (float)e.Delta / 120.0f * 0.1f);
+		cam.Zoom(1 + e.Delta / 120.0f * 0.1f);
 		this.RenderingControl.Invalidate();
 	}
 

@@ -147,22 +147,22 @@ public class TextureSample : Scene
 					float d = cam.GetDistanceFromCenter();
 					// Pan step scales with distance from the centre so a drag feels the same at
 					// any zoom.
-					cam.TranslateOnViewWithCenter(d * 0.002f * (float)dx, d * 0.002f * (float)dy, 0);
+					cam.TranslateOnViewWithCenter(d * 0.002f * dx, d * 0.002f * dy, 0);
 				}
 				this.RenderingControl.Invalidate();
 				break;
 
 			case MouseButtons.Right://回転
 				if (dx != 0)
-					cam.RotateH((float)dx);
+					cam.RotateH(dx);
 				if (dy != 0)
-					cam.RotateV((float)dy);
+					cam.RotateV(dy);
 
 				this.RenderingControl.Invalidate();
 				break;
 
 			case MouseButtons.Middle://ズーム
-				cam.Zoom(1 + (float)dy * 0.005f);
+				cam.Zoom(1 + dy * 0.005f);
 
 				this.RenderingControl.Invalidate();
 				break;
@@ -185,7 +185,7 @@ public class TextureSample : Scene
 		base.OnMouseWheel(e);
 
 		// Each 120-unit wheel notch changes zoom by 10 percent.
-		cam.Zoom(1 + (float)e.Delta / 120.0f * 0.1f);
+		cam.Zoom(1 + e.Delta / 120.0f * 0.1f);
 		this.RenderingControl.Invalidate();
 	}
 

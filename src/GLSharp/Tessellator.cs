@@ -246,8 +246,8 @@ namespace GLSharp
 			}
 
 			RectangleF box = contours.Count == 0 ? RectangleF.Empty : RectangleF.FromLTRB(
-				(float)mesh.Vertexes.Take(start).Min(v => v[0]), (float)mesh.Vertexes.Take(start).Min(v => v[1]),
-				(float)mesh.Vertexes.Take(start).Max(v => v[0]), (float)mesh.Vertexes.Take(start).Max(v => v[1]));
+				mesh.Vertexes.Take(start).Min(v => v[0]), mesh.Vertexes.Take(start).Min(v => v[1]),
+				mesh.Vertexes.Take(start).Max(v => v[0]), mesh.Vertexes.Take(start).Max(v => v[1]));
 			gmf.gmfBlackBoxX = box.Width;
 			gmf.gmfBlackBoxY = box.Height;
 			gmf.gmfptGlyphOrigin = new PointF(box.Left, box.Bottom);

@@ -124,7 +124,7 @@ namespace GLSharp.Demo
 			// Colour-material entries sit in CharList between BeginChar and EndChar and recolour
 			// the glyphs added after them, so each colour must be added before its text.
 			this.polygonTextLabel.CharList.Add(new PolygonColorMaterialChar(new float[4] { 1.0f, 1.0f, 1.0f, 1.0f }));
-			this.polygonTextLabel.AddText("GL" + "Sharp Demo", polygonFont, polygonGlyphDictionary);
+			this.polygonTextLabel.AddText("GLSharp Demo", polygonFont, polygonGlyphDictionary);
 			this.polygonTextLabel.CharList.Add(new PolygonColorMaterialChar(new float[4] { 1.0f, 0.0f, 0.0f, 1.0f }));
 			System.Drawing.Font font = new Font("ＭＳ 明朝", 10.0f, FontStyle.Regular);
 			// This overload takes two extra floats per call; across the eight characters the first
@@ -412,7 +412,7 @@ namespace GLSharp.Demo
 						this.cam.TranslateOnViewWithCenter(
 							dist * 0.002f * dx,
 							dist * 0.002f * dy,
-							(0.0f));
+							0.0f);
 						this.RenderingControl.Invalidate();
 					}
 					break;
@@ -457,7 +457,7 @@ namespace GLSharp.Demo
 						float dist = this.cam.GetDistanceFromCenter();
 						this.cam.TranslateOnViewWithCenter(
 							dist * 0.004f * dx,
-							(0.0f),
+							0.0f,
 							dist * 0.004f * dy);
 						this.RenderingControl.Invalidate();
 					}
